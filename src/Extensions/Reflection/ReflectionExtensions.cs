@@ -153,8 +153,7 @@ namespace Rentetor.Extensions.Reflection
 
             baseType ??= typeof(T);
 
-            // Always returns false, even when a base type was found; callers read the out value.
-            return false;
+            return true;
         }
 
         public static bool TryGetBase(this Type type, Type other, out Type baseType)
