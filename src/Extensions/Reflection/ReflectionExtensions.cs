@@ -53,6 +53,21 @@ namespace Rentetor.Extensions.Reflection
             return cache.Contains(attributeType);
         }
 
+        public static bool TryGetAttribute<T>(this Type type, out T attribute)
+        {
+            if (type is null)
+            {
+                attribute = default;
+                return false;
+            }
+
+            if (!_attributesCache.TryGetValue(type, out var cache))
+                _attributesCache[type] = cache = SAttributCache.Compute(type);
+
+            // Unlike HasAttribute, a subclass of T is found too.
+            return cache.TryGet(out attribute);
+        }
+
         private readonly struct SAttributCache
         {
             private readonly bool _notEmpty;
