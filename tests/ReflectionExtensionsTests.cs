@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Reflection.Emit;
 using Rentetor.Extensions.Reflection;
 using Rentetor.Tools.Extensions;
 using Xunit;
@@ -37,6 +40,20 @@ namespace Rentetor.Tests
             Assert.False(typeof(Animal).IsConcrete());
             Assert.False(typeof(IDisposable).IsConcrete());
             Assert.False(typeof(List<int>).IsConcrete());
+
+            // A loaded assembly with one type whose base lives in an assembly that is not there.
+            var missing = new PersistedAssemblyBuilder(new AssemblyName("MissingDependency"), typeof(object).Assembly);
+            var missingBase = missing.DefineDynamicModule("MissingDependency").DefineType("MissingBase", TypeAttributes.Public);
+            missingBase.CreateType();
+            var partly = new PersistedAssemblyBuilder(new AssemblyName("PartlyLoadable"), typeof(object).Assembly);
+            var module = partly.DefineDynamicModule("PartlyLoadable");
+            module.DefineType("Unloadable", TypeAttributes.Public, missingBase).CreateType();
+            module.DefineType("Loadable", TypeAttributes.Public, typeof(EventArgs)).CreateType();
+            var image = new MemoryStream();
+            partly.Save(image);
+            var loadable = Assembly.Load(image.ToArray()).GetType("Loadable");
+
+            Assert.Contains(loadable, typeof(EventArgs).GetAllConcreteTypes().ToList());
         }
 
         [Fact]

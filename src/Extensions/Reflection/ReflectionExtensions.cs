@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine.Scripting;
 
 namespace Rentetor.Extensions.Reflection
@@ -15,11 +16,20 @@ namespace Rentetor.Extensions.Reflection
             var assemblies = AppDomain.CurrentDomain.GetAssemblies();
             for (var index = 0; index < assemblies.Length; index++)
             {
-                // GetTypes throws ReflectionTypeLoadException if any type in an assembly cannot be
-                // loaded, which stops the whole enumeration.
-                foreach (var type in assemblies[index].GetTypes())
+                Type[] types;
+                try
                 {
-                    if (type.IsConcrete() && parentType.IsAssignableFrom(type))
+                    types = assemblies[index].GetTypes();
+                }
+                catch (ReflectionTypeLoadException exception)
+                {
+                    // Types that could not be loaded, e.g. for a missing dependency, stand as null.
+                    types = exception.Types;
+                }
+
+                foreach (var type in types)
+                {
+                    if (type != null && type.IsConcrete() && parentType.IsAssignableFrom(type))
                     {
                         yield return type;
                     }
