@@ -159,6 +159,14 @@ namespace Rentetor.Tests
             Assert.Equal(new object[] { 1, 2 }, seen);
             Assert.Contains("InvalidOperationException: broken", error);
 
+            var pending = new AsyncOperation();
+            var waiting = ((IEnumerator)Numbers(Numbers(pending, 5))).SafeExceptionRoutine();
+            Assert.True(waiting.MoveNext());
+            Assert.Same(pending, waiting.Current);
+            pending.isDone = true;
+            Assert.True(waiting.MoveNext());
+            Assert.Equal(5, waiting.Current);
+
             static IEnumerator Throwing()
             {
                 yield return 1;

@@ -253,7 +253,12 @@ namespace Rentetor.Tools.Extensions
         {
             while (enumerator.SafeExceptionMoveNext())
             {
-                yield return enumerator.Current;
+                // A nested routine has already been stepped to its wait, so the value it waits on
+                // is handed on, not the routine, which the scheduler would step past that wait.
+                var current = enumerator.Current;
+                while (current is IEnumerator nested)
+                    current = nested.Current;
+                yield return current;
             }
         }
     }
