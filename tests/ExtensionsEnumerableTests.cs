@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using Rentetor.Tools.Extensions;
 using UnityEngine;
 using Xunit;
@@ -120,10 +121,18 @@ namespace Rentetor.Tests
         }
 
         [Fact]
-        public void DistinctTwiceInARow()
+        public void DistinctPooledTable()
         {
             Assert.Equal(new[] { "b", "a" }, new[] { "b", "a", "b" }.Distinct().ToArray());
             Assert.Equal(new[] { "a", "b" }, new[] { "a", "a", "b" }.Distinct().ToArray());
+            Assert.Equal(new[] { "a", null }, new[] { "a", null, "a", null }.Distinct());
+
+            var used = (List<Hashtable>)typeof(ExtensionsEnumerable)
+                .GetField("_usedHashs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var loaned = used.Count;
+            foreach (var first in new[] { 1, 2 }.Distinct())
+                break;
+            Assert.Equal(loaned, used.Count);
         }
 
         [Fact]

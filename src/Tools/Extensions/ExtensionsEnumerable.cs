@@ -14,6 +14,10 @@ namespace Rentetor.Tools.Extensions
         /// </summary>
         private static List<Hashtable> _usedHashs;
         private static List<Hashtable> _availableHashs;
+        /// <summary>
+        /// Stands for null in Distinct's table, as a Hashtable cannot hold a null key.
+        /// </summary>
+        private static readonly object _nullKey = new object();
 
         public static T First<T>(this IEnumerable<T> enumerable)
         {
@@ -143,9 +147,8 @@ namespace Rentetor.Tools.Extensions
 
         public static int SafeCount<T>(this IEnumerable<T> enumerable, T item)
         {
-            // Null or empty sources return 0 up front; IsNullOrEmpty treats a sequence holding
-            // only nulls as empty, so such a source also returns 0.
-            if (enumerable.IsNullOrEmpty())
+            // A null source returns 0 up front instead of throwing.
+            if (enumerable is null)
             {
                 return 0;
             }
@@ -487,21 +490,25 @@ namespace Rentetor.Tools.Extensions
 
         public static IEnumerable<T> Distinct<T>(this IEnumerable<T> enumerable)
         {
-            // The table is only taken when enumeration starts, as this is an iterator; if
-            // enumeration stops early or throws, Free never runs and the table stays on the used
-            // list.
+            // The table is only taken when enumeration starts, as this is an iterator; it goes
+            // back to the pool when enumeration ends, stops early or throws.
             var hash = GetHash();
-            foreach (var element in enumerable)
+            try
             {
-                // Hashtable cannot hold a null key, so a null element throws here.
-                if (!hash.Contains(element))
+                foreach (var element in enumerable)
                 {
-                    hash.Add(element, 0);
-                    yield return element;
+                    var key = (object)element ?? _nullKey;
+                    if (!hash.Contains(key))
+                    {
+                        hash.Add(key, 0);
+                        yield return element;
+                    }
                 }
             }
-
-            Free(hash);
+            finally
+            {
+                Free(hash);
+            }
         }
 
         public static IEnumerable<T> AsEnumerable<T>(this T element)
