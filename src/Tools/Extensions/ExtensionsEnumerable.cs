@@ -73,9 +73,7 @@ namespace Rentetor.Tools.Extensions
             // Unity's integer Range excludes the maximum, so the index lies between 0 and count -
             // 1; with count 3 it is 0, 1 or 2.
             var random = UnityEngine.Random.Range(0, count);
-            var item = enumerable.GetAt(random);
-
-            return item;
+            return enumerable.GetAt(random);
         }
         
         /// <summary>
@@ -86,7 +84,6 @@ namespace Rentetor.Tools.Extensions
         {
             int counter = 0;
             var enumerator = enumerable.GetEnumerator();
-            int current;
             do
             {
                 // Past the end, or with a negative index, the loop runs to exhaustion and Current
@@ -95,9 +92,7 @@ namespace Rentetor.Tools.Extensions
                 {
                     break;
                 }
-                current = counter;
-                counter++;
-            } while (current != index);
+            } while (counter++ != index);
             return enumerator.Current;
         }
 
@@ -226,7 +221,7 @@ namespace Rentetor.Tools.Extensions
             {
                 if (element is TCast castElement)
                 {
-                    yield return (TCast)element;
+                    yield return castElement;
                 }
             }
         }
@@ -643,8 +638,7 @@ namespace Rentetor.Tools.Extensions
             // or negative duration yields nothing before the optional 1.
             for (float timer = 0; timer < duration; timer += Time.deltaTime)
             {
-                var t = (timer / duration);
-                yield return t;
+                yield return timer / duration;
             }
 
             if (!includeLastValue)
