@@ -118,7 +118,7 @@ namespace Rentetor.Tools.Extensions
 
         public static IEnumerator ForeachTime(this IEnumerator enumerator, float seconds, bool skipISkipable)
         {
-            while (enumerator.MoveNextTime(seconds, skipISkipable, out float remainingTimes))
+            while (enumerator.MoveNextTime(seconds, skipISkipable, out _))
             {
                 yield return null;
             }
@@ -202,15 +202,14 @@ namespace Rentetor.Tools.Extensions
             bool moveNext = false;
             while (true)
             {
-                object check = enumerator.Current;
-                switch (check)
+                switch (enumerator.Current)
                 {
                     case IEnumerator deep:
                         if(deep.SafeExceptionMoveNext())
                             return true;
                         break;
-                    case YieldInstruction ya:
-                        if (ya.SafeMoveNext())
+                    case YieldInstruction instruction:
+                        if (instruction.SafeMoveNext())
                             return true;
                         break;
                     default:
