@@ -62,16 +62,14 @@ namespace Rentetor.Tools.Extensions
             // type.
             ulong num = Convert.ToUInt64(value);
             num |= Convert.ToUInt64(flag);
-            value = (T)Enum.ToObject(typeof(T), num);
-            return value;
+            return (T)Enum.ToObject(typeof(T), num);
         }
 
         public static T RemoveFlag<T>(this T value, T flag) where T : Enum
         {
             ulong num = Convert.ToUInt64(value);
             num &= ~Convert.ToUInt64(flag);
-            value = (T)Enum.ToObject(typeof(T), num);
-            return value;
+            return (T)Enum.ToObject(typeof(T), num);
         }
 
         public static T SetFlag<T>(this T value, T flag, bool toggle) where T : Enum
